@@ -409,10 +409,10 @@ public class GameManager : NetworkBehaviour
         leaderboard.text = newText;
     }
     #region weapon
-    private void UpgradeWeapon(int weaponIndex)
+    public void UpgradeWeapon(int weaponIndex)
     {
         int pIndex = GetLocalPlayerMatchInfoIndex();
-        foreach (UpgradeOption upgrade in upgrades)
+        foreach (global::UpgradeOption upgrade in upgrades)
         {
             if (upgrade.weaponSlot == weaponIndex)
             {
@@ -742,6 +742,6 @@ public class GameManager : NetworkBehaviour
         public int weaponSlot;
         public int upgradeCost;
     }
-    public List<UpgradeOption> upgrades = new List<UpgradeOption>();
+    public List<global::UpgradeOption> upgrades = new List<global::UpgradeOption>();
     #endregion
 }

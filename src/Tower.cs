@@ -1,4 +1,4 @@
-using MF;
+using static MF;
 using System.Collections.Generic;
 using Unity.Netcode;
 using UnityEngine;
