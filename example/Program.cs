@@ -68,6 +68,11 @@ public static class Game
         }
         string rest = line.Trim().Substring(words[0].Length).Trim();
         MainMenuManager menu = UnityEngine.Object.FindObjectOfType<MainMenuManager>();
+        if (menu == null && (words[0] == "host" || words[0] == "join" || words[0] == "play"))
+        {
+            Console.WriteLine("The main menu is not open");
+            return 0;
+        }
         switch (words[0])
         {
             case "host":

@@ -202,6 +202,7 @@ public static class Scenes
 
         WeaponScriptableObject pistol = Gun("Pistol", WeaponScriptableObject.WeaponType.Pistol, 0, 10, 5, 15, "p1");
         WeaponScriptableObject rifle = Gun("Rifle", WeaponScriptableObject.WeaponType.Rifle, 100, 5, 10, 30, "rifle", true);
+        rifle.recoil = 2;
         WeaponScriptableObject shotgun = Gun("Shotgun", WeaponScriptableObject.WeaponType.Shotgun, 150, 4, 1.5f, 6, "shotgun", false, 6, 5);
         WeaponScriptableObject magnum = Gun("Magnum", WeaponScriptableObject.WeaponType.Pistol, 120, 20, 3, 6, "p1");
         gm.starterWeapons = new List<WeaponScriptableObject> { pistol, rifle, shotgun };
@@ -212,14 +213,18 @@ public static class Scenes
         GameObject shell = Prefab("Shell");
         shell.AddComponent<Projectile>();
         shell.AddComponent<NetworkObject>();
-        shell.AddComponent<Rigidbody>().useGravity = false;
-        shell.AddComponent<SphereCollider>().isTrigger = true;
+        shell.AddComponent<Rigidbody>();
+        SphereCollider shellCollider = shell.AddComponent<SphereCollider>();
+        shellCollider.isTrigger = true;
+        shellCollider.radius = 0.2f;
         shell.layer = 2;
         GameObject towerPrefab = Prefab("Tower");
         Tower tower = towerPrefab.AddComponent<Tower>();
         towerPrefab.AddComponent<NetworkObject>();
         tower.baseDamage = 10;
-        tower.exitVelocity = 30;
+        tower.baseHealth = 100;
+        tower.exitVelocity = 40;
+        tower.baseRange = 30;
         tower.projectile = shell;
         tower.blockingLayers = Physics.DefaultRaycastLayers;
         tower.rangeIndicator = Obj("Range", towerPrefab.transform);

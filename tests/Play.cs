@@ -81,5 +81,6 @@ public abstract class Play : IDisposable
     {
         NetworkManager.Singleton?.Shutdown();
         Console.SetOut(console);
+        File.AppendAllText("/tmp/test-out.txt", GetType().Name + "\n" + Printed);
     }
 }

@@ -369,7 +369,7 @@ namespace Unity.Netcode
         {
             internal readonly TcpClient tcp;
             internal ulong id;
-            internal volatile bool joined;
+            internal bool joined;
             internal double rtt;
 
             internal Link(TcpClient tcp)
