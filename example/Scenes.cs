@@ -74,7 +74,7 @@ public static class Scenes
     {
         RuntimeAnimatorController c = new RuntimeAnimatorController("Walk");
         c.State("Walk", "", 1, null, footsteps);
-        c.Transition("Attack", attack);
+        c.Transition("Attack", attack, "Walk");
         return c;
     }
 

@@ -22,10 +22,7 @@ namespace UnityEngine
         public float volume = 1;
         public float spatialBlend;
 
-        public void Play()
-        {
-            Console.WriteLine("[sound] " + clip?.name);
-        }
+        public void Play() => Console.WriteLine("[sound] " + clip?.name);
     }
 
     public class SkinnedMeshRenderer : Behaviour
@@ -93,10 +90,7 @@ namespace UnityEngine.InputSystem
             this.value = value;
         }
 
-        public bool isPressed
-        {
-            get { return value.x != 0; }
-        }
+        public bool isPressed => value.x != 0;
 
         public TValue Get<TValue>() where TValue : struct
         {

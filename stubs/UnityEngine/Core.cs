@@ -22,10 +22,7 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        static bool IsNull(Object o)
-        {
-            return ReferenceEquals(o, null) || o.destroyed;
-        }
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 
         public static bool operator ==(Object a, Object b)
         {
@@ -41,25 +38,13 @@ namespace UnityEngine
             return !(a == b);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return !IsNull(o);
-        }
+        public static implicit operator bool(Object o) => !IsNull(o);
 
-        public override bool Equals(object other)
-        {
-            return other is Object o ? this == o : other == null && destroyed;
-        }
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
 
-        public override int GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
-        public override string ToString()
-        {
-            return name;
-        }
+        public override string ToString() => name;
 
         public static void Destroy(Object obj, float t = 0)
         {
@@ -125,25 +110,13 @@ namespace UnityEngine
             Host.objects.Add(this);
         }
 
-        public Transform transform
-        {
-            get { return (Transform)components[0]; }
-        }
+        public Transform transform => (Transform)components[0];
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
+        public GameObject gameObject => this;
 
-        public bool activeSelf
-        {
-            get { return active; }
-        }
+        public bool activeSelf => active;
 
-        public bool activeInHierarchy
-        {
-            get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
-        }
+        public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {
@@ -154,10 +127,7 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string t)
-        {
-            return tag == t;
-        }
+        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component
         {
@@ -182,20 +152,11 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>()
-        {
-            return components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
-        }
+        public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
 
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentsInChildren<T>().FirstOrDefault();
-        }
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return Host.Tree(this).Where(g => g.activeInHierarchy).SelectMany(g => g.components).Where(c => !c.destroyed).OfType<T>().ToArray();
-        }
+        public T[] GetComponentsInChildren<T>() => Host.Tree(this).Where(g => g.activeInHierarchy).SelectMany(g => g.components).Where(c => !c.destroyed).OfType<T>().ToArray();
     }
 
     public class Component : Object
@@ -208,10 +169,7 @@ namespace UnityEngine
             internal set { owner = value; }
         }
 
-        public Transform transform
-        {
-            get { return owner.transform; }
-        }
+        public Transform transform => owner.transform;
 
         public override string name
         {
@@ -225,45 +183,27 @@ namespace UnityEngine
             set { owner.tag = value; }
         }
 
-        public bool CompareTag(string t)
-        {
-            return owner.tag == t;
-        }
+        public bool CompareTag(string t) => owner.tag == t;
 
-        public T GetComponent<T>()
-        {
-            return owner.GetComponent<T>();
-        }
+        public T GetComponent<T>() => owner.GetComponent<T>();
 
-        public T GetComponentInChildren<T>()
-        {
-            return owner.GetComponentInChildren<T>();
-        }
+        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return owner.GetComponentsInChildren<T>();
-        }
+        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
     }
 
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
 
-        public bool isActiveAndEnabled
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
-        }
+        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
 
-        public void Invoke(string methodName, float time)
-        {
-            Host.invokes.Add((this, methodName, Time.time + time));
-        }
+        public void Invoke(string methodName, float time) => Host.invokes.Add((this, methodName, Time.time + time));
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -273,10 +213,7 @@ namespace UnityEngine
             return c;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine((IEnumerator)Host.Call(this, methodName));
-        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Host.Call(this, methodName));
     }
 
     public class Transform : Component, IEnumerable
@@ -326,30 +263,15 @@ namespace UnityEngine
             }
         }
 
-        public Transform root
-        {
-            get { return parentTransform == null ? this : parentTransform.root; }
-        }
+        public Transform root => parentTransform == null ? this : parentTransform.root;
 
-        public int childCount
-        {
-            get { return children.Count; }
-        }
+        public int childCount => children.Count;
 
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
+        public Transform GetChild(int index) => children[index];
 
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToList().GetEnumerator();
-        }
+        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
-        public Vector3 lossyScale
-        {
-            get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
-        }
+        public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
         public Vector3 position
         {
@@ -363,30 +285,15 @@ namespace UnityEngine
             set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
-        }
+        public Vector3 forward => rotation * Vector3.forward;
 
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
+        public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
+        public Vector3 up => rotation * Vector3.up;
 
-        public Vector3 TransformPoint(Vector3 p)
-        {
-            return position + rotation * Vector3.Scale(lossyScale, p);
-        }
+        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -395,10 +302,7 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
 
-        public void Rotate(Vector3 eulers)
-        {
-            localRotation = localRotation * Quaternion.Euler(eulers);
-        }
+        public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
     }
 
     public class RectTransform : Transform
@@ -491,15 +395,9 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static bool GetKeyDown(KeyCode key)
-        {
-            return Host.keys.Contains(key);
-        }
+        public static bool GetKeyDown(KeyCode key) => Host.keys.Contains(key);
 
-        public static float GetAxis(string axisName)
-        {
-            return Host.axes.TryGetValue(axisName, out float v) ? v : 0;
-        }
+        public static float GetAxis(string axisName) => Host.axes.TryGetValue(axisName, out float v) ? v : 0;
     }
 
     public enum CursorLockMode
@@ -540,10 +438,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message)
-        {
-            Console.WriteLine(message);
-        }
+        public static void Log(object message) => Console.WriteLine(message);
 
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
         {
@@ -592,10 +487,7 @@ namespace UnityEngine
         static float fixedTime;
         static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-        public static bool quitting
-        {
-            get { return quit; }
-        }
+        public static bool quitting => quit;
 
         public static void RegisterScenes(params Action[] builders)
         {
@@ -615,15 +507,9 @@ namespace UnityEngine
             scenes = builders;
         }
 
-        public static void PressKey(KeyCode key)
-        {
-            keys.Add(key);
-        }
+        public static void PressKey(KeyCode key) => keys.Add(key);
 
-        public static void FeedAxis(string axisName, float value)
-        {
-            axes[axisName] = value;
-        }
+        public static void FeedAxis(string axisName, float value) => axes[axisName] = value;
 
         public static void SendAction(GameObject player, string action, float x = 1, float y = 0)
         {
@@ -724,10 +610,7 @@ namespace UnityEngine
             return all.OfType<MonoBehaviour>().Cast<Component>().Concat(all.Where(c => c is not MonoBehaviour)).ToList();
         }
 
-        internal static IEnumerable<Component> SceneComponents()
-        {
-            return objects.ToList().Where(g => !g.destroyed && !g.transform.root.gameObject.isPrefab).SelectMany(g => g.components.ToList()).Where(c => !c.destroyed);
-        }
+        internal static IEnumerable<Component> SceneComponents() => objects.ToList().Where(g => !g.destroyed && !g.transform.root.gameObject.isPrefab).SelectMany(g => g.components.ToList()).Where(c => !c.destroyed);
 
         internal static IEnumerable<GameObject> Tree(GameObject go)
         {
@@ -869,10 +752,7 @@ namespace UnityEngine
             return go;
         }
 
-        static bool IsStub(Type t)
-        {
-            return t.Assembly == typeof(Host).Assembly;
-        }
+        static bool IsStub(Type t) => t.Assembly == typeof(Host).Assembly;
 
         static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
@@ -888,10 +768,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Serializable(Type t)
-        {
-            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsPrimitive && !t.IsEnum;
-        }
+        static bool Serializable(Type t) => t.IsDefined(typeof(SerializableAttribute), false) && !t.IsPrimitive && !t.IsEnum;
 
         static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
@@ -905,10 +782,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Copyable(Type t, object value)
-        {
-            return value == null || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsArray || value is IList || Serializable(t);
-        }
+        static bool Copyable(Type t, object value) => value == null || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsArray || value is IList || Serializable(t);
 
         static object Copy(object value, Dictionary<Object, Object> map)
         {
@@ -979,10 +853,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void LoadScene(int index)
-        {
-            pendingScene = index;
-        }
+        internal static void LoadScene(int index) => pendingScene = index;
     }
 }
 
@@ -990,9 +861,6 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            Host.LoadScene(sceneBuildIndex);
-        }
+        public static void LoadScene(int sceneBuildIndex) => Host.LoadScene(sceneBuildIndex);
     }
 }
