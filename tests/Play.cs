@@ -81,6 +81,5 @@ public abstract class Play : IDisposable
     {
         NetworkManager.Singleton?.Shutdown();
         Console.SetOut(console);
-        File.AppendAllText("/tmp/test-out.txt", GetType().Name + "\n" + Printed);
     }
 }
