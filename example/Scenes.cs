@@ -98,7 +98,7 @@ public static class Scenes
         GameObject head = Obj("Head", go.transform, 0, height * 0.9f, 0);
         head.tag = "Head";
         head.AddComponent<Rigidbody>().isKinematic = true;
-        Box(head, Vector3.zero, Vector3.one * height * 0.2f, enemyLayer);
+        Box(head, Vector3.zero, new Vector3(0.8f, height * 0.2f, 0.8f), enemyLayer);
         return go;
     }
 
