@@ -99,4 +99,30 @@ public class CombatTests : Play
         Run("input Look 18 0", "input Interact");
         Assert.False(door.isOpen.Value);
     }
+
+    [Fact]
+    public void ShotsHitTheNearestEnemyAndPassThroughCorpses()
+    {
+        Host();
+        EnemyController near = SpawnEnemy(0, new Vector3(0, 0, 5));
+        EnemyController far = SpawnEnemy(0, new Vector3(0, 0, 9));
+        Run("wait 0.1", "input Fire 1", "input Fire 0");
+        Assert.Equal(0, near.health.Value);
+        Assert.Equal(20, far.health.Value);
+        Run("wait 0.3", "input Look 0 -1", "input Fire 1", "input Fire 0");
+        Assert.Equal(10, far.health.Value);
+    }
+
+    [Fact]
+    public void SlowTimeStretchesTheRespawnDelay()
+    {
+        Host();
+        Run("scroll -1", "scroll -1", "scroll -1", "scroll -1", "scroll -1");
+        Assert.Equal(0.5f, Time.timeScale, 2);
+        Player.TakeDamage(20, 0, false);
+        Run("wait 4");
+        Assert.True(Player.isDead);
+        Run("wait 2.2");
+        Assert.False(Player.isDead);
+    }
 }
