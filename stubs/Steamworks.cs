@@ -16,14 +16,6 @@ namespace Steamworks
 
 namespace Steamworks.Data
 {
-    public enum RoomEnter
-    {
-        Success,
-        Full,
-        DoesntExist,
-        Error
-    }
-
     public struct LobbyQuery
     {
         internal static string Path => Environment.GetEnvironmentVariable("STEAM_LOBBIES") ?? "steam_lobbies.json";
@@ -42,26 +34,22 @@ namespace Steamworks.Data
     {
         JsonNode node;
 
-        internal Lobby(JsonNode node)
-        {
-            this.node = node;
-        }
+        internal Lobby(JsonNode node) => this.node = node;
 
-        public ulong Id => (ulong?)node?["id"] ?? 0;
         public int MemberCount => (int?)node?["members"] ?? 0;
         public int MaxMembers => (int?)node?["maxMembers"] ?? 0;
 
         public string GetData(string key) => (string)node?["data"]?[key] ?? "";
 
-        public Task<RoomEnter> Join()
+        public void Join()
         {
             JsonArray lobbies = LobbyQuery.Read();
-            ulong id = Id;
+            ulong id = (ulong?)node?["id"] ?? 0;
             JsonNode entry = node == null ? null : lobbies.FirstOrDefault(n => (ulong)n["id"] == id);
             if (entry == null)
             {
                 UnityEngine.Debug.Log("Lobby " + id + " does not exist");
-                return Task.FromResult(RoomEnter.DoesntExist);
+                return;
             }
             int members = (int)entry["members"];
             int max = (int)entry["maxMembers"];
@@ -69,12 +57,11 @@ namespace Steamworks.Data
             if (members >= max)
             {
                 UnityEngine.Debug.Log("Lobby " + name + " is full (" + members + "/" + max + ")");
-                return Task.FromResult(RoomEnter.Full);
+                return;
             }
             entry["members"] = members + 1;
             File.WriteAllText(LobbyQuery.Path, lobbies.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
             UnityEngine.Debug.Log("Joined lobby " + name + " (" + (members + 1) + "/" + max + ")");
-            return Task.FromResult(RoomEnter.Success);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Netcode for GameObjects' objects, behaviours and network variables; RPC bodies run where called.
+// Stand-in for Netcode for GameObjects' objects, behaviours, network variables and components, and Unity Transport's settings; RPC bodies run where called.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,17 +10,11 @@ namespace Unity.Netcode
 {
     public class NetworkObject : Behaviour
     {
-        [field: NonSerialized]
-        public ulong OwnerClientId { get; private set; }
-        [field: NonSerialized]
-        public bool IsPlayerObject { get; private set; }
-        [field: NonSerialized]
-        public bool IsSpawned { get; internal set; }
+        [field: NonSerialized] public ulong OwnerClientId { get; private set; }
+        [field: NonSerialized] public bool IsPlayerObject { get; private set; }
+        [field: NonSerialized] public bool IsSpawned { get; internal set; }
 
-        public void Spawn()
-        {
-            Spawn(0, false);
-        }
+        public void Spawn() => Spawn(0, false);
 
         internal void Spawn(ulong owner, bool player)
         {
@@ -33,53 +27,20 @@ namespace Unity.Netcode
             }
         }
 
-        internal IEnumerable<NetworkBehaviour> Behaviours()
-        {
-            return Host.Tree(gameObject).SelectMany(g => g.components).OfType<NetworkBehaviour>().ToList();
-        }
+        internal IEnumerable<NetworkBehaviour> Behaviours() => Host.Tree(gameObject).SelectMany(g => g.components).OfType<NetworkBehaviour>().ToList();
     }
 
     public class NetworkBehaviour : MonoBehaviour
     {
-        static NetworkManager Manager
-        {
-            get { return NetworkManager.Singleton != null ? NetworkManager.Singleton : null; }
-        }
+        static NetworkManager Manager => NetworkManager.Singleton != null ? NetworkManager.Singleton : null;
 
-        public NetworkObject NetworkObject
-        {
-            get { return GetComponent<NetworkObject>(); }
-        }
-
-        public bool IsServer
-        {
-            get { return Manager?.IsServer == true; }
-        }
-
-        public bool IsClient
-        {
-            get { return Manager?.IsClient == true; }
-        }
-
-        public bool IsHost
-        {
-            get { return Manager?.IsHost == true; }
-        }
-
-        public ulong OwnerClientId
-        {
-            get { return NetworkObject.OwnerClientId; }
-        }
-
-        public bool IsOwner
-        {
-            get { return OwnerClientId == (Manager?.LocalClientId ?? 0); }
-        }
-
-        public bool IsLocalPlayer
-        {
-            get { return IsOwner && NetworkObject.IsPlayerObject; }
-        }
+        public NetworkObject NetworkObject => GetComponent<NetworkObject>();
+        public bool IsServer => Manager?.IsServer == true;
+        public bool IsClient => Manager?.IsClient == true;
+        public bool IsHost => Manager?.IsHost == true;
+        public ulong OwnerClientId => NetworkObject.OwnerClientId;
+        public bool IsOwner => OwnerClientId == (Manager?.LocalClientId ?? 0);
+        public bool IsLocalPlayer => IsOwner && NetworkObject.IsPlayerObject;
 
         public virtual void OnNetworkSpawn()
         {
@@ -88,8 +49,7 @@ namespace Unity.Netcode
 
     public enum NetworkVariableReadPermission
     {
-        Everyone,
-        Owner
+        Everyone
     }
 
     public enum NetworkVariableWritePermission
@@ -112,18 +72,11 @@ namespace Unity.Netcode
         public OnValueChangedDelegate OnValueChanged;
         T value;
 
-        public NetworkVariable()
-        {
-        }
-
-        public NetworkVariable(T value = default, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
-        {
-            this.value = value;
-        }
+        public NetworkVariable(T value = default, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server) => this.value = value;
 
         public T Value
         {
-            get { return value; }
+            get => value;
             set
             {
                 if (!EqualityComparer<T>.Default.Equals(this.value, value))
@@ -135,56 +88,27 @@ namespace Unity.Netcode
             }
         }
 
-        void ISynced.Write(BinaryWriter w)
-        {
-            Wire.Put(w, value);
-        }
-
-        void ISynced.Read(BinaryReader r)
-        {
-            Value = (T)Wire.Get(r, typeof(T));
-        }
+        void ISynced.Write(BinaryWriter w) => Wire.Put(w, value);
+        void ISynced.Read(BinaryReader r) => Value = (T)Wire.Get(r, typeof(T));
     }
 
     public class NetworkList<T> : IEnumerable<T>, ISynced
     {
-        List<T> items = new List<T>();
+        List<T> items = new();
 
-        public int Count
-        {
-            get { return items.Count; }
-        }
+        public int Count => items.Count;
 
         public T this[int index]
         {
-            get { return items[index]; }
-            set { items[index] = value; }
+            get => items[index];
+            set => items[index] = value;
         }
 
-        public void Add(T item)
-        {
-            items.Add(item);
-        }
-
-        public bool Remove(T item)
-        {
-            return items.Remove(item);
-        }
-
-        public int IndexOf(T item)
-        {
-            return items.IndexOf(item);
-        }
-
-        public IEnumerator<T> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
+        public void Add(T item) => items.Add(item);
+        public bool Remove(T item) => items.Remove(item);
+        public int IndexOf(T item) => items.IndexOf(item);
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
 
         void ISynced.Write(BinaryWriter w)
         {
@@ -192,10 +116,7 @@ namespace Unity.Netcode
             items.ForEach(item => Wire.Put(w, item));
         }
 
-        void ISynced.Read(BinaryReader r)
-        {
-            items = Enumerable.Range(0, r.ReadInt32()).Select(i => (T)Wire.Get(r, typeof(T))).ToList();
-        }
+        void ISynced.Read(BinaryReader r) => items = Enumerable.Range(0, r.ReadInt32()).Select(i => (T)Wire.Get(r, typeof(T))).ToList();
     }
 
     public interface IReaderWriter
@@ -218,15 +139,8 @@ namespace Unity.Netcode
             this.writer = writer;
         }
 
-        public void SerializeValue(ref int value)
-        {
-            value = (int)Pass(value);
-        }
-
-        public void SerializeValue(ref float value)
-        {
-            value = (float)Pass(value);
-        }
+        public void SerializeValue(ref int value) => value = (int)Pass(value);
+        public void SerializeValue(ref float value) => value = (float)Pass(value);
 
         object Pass(object value)
         {
@@ -241,7 +155,7 @@ namespace Unity.Netcode
 
     static class Wire
     {
-        static readonly Dictionary<Type, Func<BinaryReader, object>> readers = new Dictionary<Type, Func<BinaryReader, object>>
+        static readonly Dictionary<Type, Func<BinaryReader, object>> readers = new()
         {
             [typeof(int)] = r => r.ReadInt32(),
             [typeof(float)] = r => r.ReadSingle(),
@@ -268,8 +182,6 @@ namespace Unity.Netcode
                 case INetworkSerializable s:
                     s.NetworkSerialize(new BufferSerializer<ReaderWriter>(null, w));
                     break;
-                default:
-                    throw new NotSupportedException("NetworkVariable of " + value?.GetType().Name);
             }
         }
 
@@ -295,14 +207,32 @@ namespace Unity.Netcode
     }
 }
 
+namespace Unity.Netcode.Transports.UTP
+{
+    public class UnityTransport : NetworkTransport
+    {
+        [Serializable]
+        public class ConnectionAddressData
+        {
+            public string Address = "127.0.0.1";
+            public ushort Port = 7777;
+            public string ServerListenAddress;
+        }
+
+        public ConnectionAddressData ConnectionData = new();
+
+        public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null) =>
+            ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };
+
+        public ulong GetCurrentRtt(ulong clientId) => NetworkManager.Singleton == null ? 0 : NetworkManager.Singleton.Rtt(clientId);
+    }
+}
+
 namespace Unity.Netcode.Components
 {
     public class NetworkAnimator : NetworkBehaviour
     {
-        public void SetTrigger(string triggerName)
-        {
-            GetComponent<Animator>().SetTrigger(triggerName);
-        }
+        public void SetTrigger(string triggerName) => GetComponent<Animator>().SetTrigger(triggerName);
     }
 
     public class NetworkRigidbody : NetworkBehaviour

@@ -1,60 +1,38 @@
 // Stand-in for Unity's navigation: an agent that walks straight toward its destination on the ground plane.
 using System;
 
-namespace UnityEngine.AI
+namespace UnityEngine.AI;
+
+public class NavMeshAgent : Behaviour
 {
-    public class NavMeshAgent : Behaviour
+    public float speed = 3.5f;
+    public float stoppingDistance;
+    [NonSerialized] public bool isStopped;
+    [NonSerialized] Vector3 target, motion;
+    [NonSerialized] bool pathSet;
+
+    public Vector3 destination
     {
-        public float speed = 3.5f;
-        public float stoppingDistance;
-        [NonSerialized]
-        public bool isStopped;
-        [NonSerialized]
-        Vector3 target, motion;
-        [NonSerialized]
-        bool pathSet;
+        get => target;
+        set { target = value; pathSet = true; }
+    }
 
-        public Vector3 destination
-        {
-            get { return target; }
-            set { target = value; pathSet = true; }
-        }
+    public bool hasPath => enabled && pathSet;
+    public float remainingDistance => Ahead().magnitude;
+    public Vector3 velocity => enabled ? motion : Vector3.zero;
+    public Vector3 desiredVelocity => velocity;
 
-        public bool hasPath
-        {
-            get { return enabled && pathSet; }
-        }
+    Vector3 Ahead() => new(target.x - transform.position.x, 0, target.z - transform.position.z);
 
-        public float remainingDistance
+    void Update()
+    {
+        Vector3 ahead = Ahead();
+        float left = ahead.magnitude - stoppingDistance;
+        motion = pathSet && !isStopped && left > 0 ? ahead.normalized * speed : Vector3.zero;
+        if (motion != Vector3.zero)
         {
-            get { return Ahead().magnitude; }
-        }
-
-        public Vector3 velocity
-        {
-            get { return enabled ? motion : Vector3.zero; }
-        }
-
-        public Vector3 desiredVelocity
-        {
-            get { return velocity; }
-        }
-
-        Vector3 Ahead()
-        {
-            return new Vector3(target.x - transform.position.x, 0, target.z - transform.position.z);
-        }
-
-        void Update()
-        {
-            Vector3 ahead = Ahead();
-            float left = ahead.magnitude - stoppingDistance;
-            motion = pathSet && !isStopped && left > 0 ? ahead.normalized * speed : Vector3.zero;
-            if (motion != Vector3.zero)
-            {
-                transform.position += ahead.normalized * Mathf.Min(speed * Time.deltaTime, left);
-                transform.rotation = Quaternion.LookRotation(ahead);
-            }
+            transform.position += ahead.normalized * Mathf.Min(speed * Time.deltaTime, left);
+            transform.rotation = Quaternion.LookRotation(ahead);
         }
     }
 }

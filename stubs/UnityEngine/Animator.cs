@@ -2,114 +2,87 @@
 using System;
 using System.Collections.Generic;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public class RuntimeAnimatorController : Object
 {
-    public class RuntimeAnimatorController : Object
+    internal string defaultState;
+    internal Dictionary<string, (string tag, float length, string next, (float time, string method)[] events)> states = new();
+    internal List<(string trigger, string to, string from)> transitions = new();
+
+    public RuntimeAnimatorController(string defaultState) => this.defaultState = defaultState;
+
+    public void State(string name, string tag, float length, string next, params (float time, string method)[] events) => states[name] = (tag, length, next, events);
+
+    public void Transition(string trigger, string toState, string fromState = null) => transitions.Add((trigger, toState, fromState));
+}
+
+public struct AnimatorStateInfo
+{
+    internal string tag;
+
+    public bool IsTag(string tag) => this.tag == tag;
+}
+
+public class Animator : Behaviour
+{
+    public RuntimeAnimatorController runtimeAnimatorController;
+    [NonSerialized] string state;
+    [NonSerialized] float time;
+    [NonSerialized] HashSet<string> triggers = new();
+
+    public void SetTrigger(string name) => triggers.Add(name);
+
+    // No controller here has transitions on parameters, so they are not kept.
+    public void SetBool(string name, bool value)
     {
-        internal string defaultState;
-        internal Dictionary<string, (string tag, float length, string next, (float time, string method)[] events)> states = new Dictionary<string, (string, float, string, (float, string)[])>();
-        internal List<(string trigger, string to, string from)> transitions = new List<(string, string, string)>();
-
-        public RuntimeAnimatorController(string defaultState)
-        {
-            this.defaultState = defaultState;
-        }
-
-        public void State(string name, string tag, float length, string next, params (float time, string method)[] events)
-        {
-            states[name] = (tag, length, next, events);
-        }
-
-        public void Transition(string trigger, string toState, string fromState = null)
-        {
-            transitions.Add((trigger, toState, fromState));
-        }
     }
 
-    public struct AnimatorStateInfo
+    public void SetFloat(string name, float value)
     {
-        internal string name, tag;
-
-        public bool IsName(string name)
-        {
-            return this.name == name;
-        }
-
-        public bool IsTag(string tag)
-        {
-            return this.tag == tag;
-        }
     }
 
-    public class Animator : Behaviour
+    public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
     {
-        public RuntimeAnimatorController runtimeAnimatorController;
-        [NonSerialized]
-        string state;
-        [NonSerialized]
-        float time;
-        [NonSerialized]
-        HashSet<string> triggers = new HashSet<string>();
-        [NonSerialized]
-        Dictionary<string, object> parameters = new Dictionary<string, object>();
+        string s = state ?? runtimeAnimatorController?.defaultState;
+        return new AnimatorStateInfo { tag = s != null && runtimeAnimatorController.states.TryGetValue(s, out var info) ? info.tag : null };
+    }
 
-        public void SetTrigger(string name)
+    void Update()
+    {
+        RuntimeAnimatorController c = runtimeAnimatorController;
+        if (c == null)
         {
-            triggers.Add(name);
+            return;
         }
-
-        public void SetBool(string name, bool value)
+        state ??= c.defaultState;
+        foreach (var t in c.transitions)
         {
-            parameters[name] = value;
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            parameters[name] = value;
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            string s = state ?? runtimeAnimatorController?.defaultState;
-            return new AnimatorStateInfo { name = s, tag = s != null && runtimeAnimatorController.states.TryGetValue(s, out var info) ? info.tag : null };
-        }
-
-        void Update()
-        {
-            RuntimeAnimatorController c = runtimeAnimatorController;
-            if (c == null)
+            if (triggers.Contains(t.trigger) && (t.from == null ? state != t.to : state == t.from))
             {
-                return;
-            }
-            state ??= c.defaultState;
-            foreach (var t in c.transitions)
-            {
-                if (triggers.Contains(t.trigger) && (t.from == null ? state != t.to : state == t.from))
-                {
-                    triggers.Remove(t.trigger);
-                    state = t.to;
-                    time = 0;
-                    break;
-                }
-            }
-            if (!c.states.TryGetValue(state, out var s))
-            {
-                return;
-            }
-            float from = time;
-            time += Time.deltaTime;
-            foreach (var e in s.events)
-            {
-                if (e.time >= from && e.time < time)
-                {
-                    Host.SendMessage(gameObject, e.method);
-                }
-            }
-            if (s.length > 0 && time >= s.length - 1e-4f)
-            {
-                state = s.next ?? c.defaultState;
+                triggers.Remove(t.trigger);
+                state = t.to;
                 time = 0;
+                break;
             }
+        }
+        if (!c.states.TryGetValue(state, out var s))
+        {
+            return;
+        }
+        float from = time;
+        time += Time.deltaTime;
+        foreach (var e in s.events)
+        {
+            if (e.time >= from && e.time < time)
+            {
+                Host.SendMessage(gameObject, e.method);
+            }
+        }
+        if (s.length > 0 && time >= s.length - 1e-4f)
+        {
+            state = s.next ?? c.defaultState;
+            time = 0;
         }
     }
 }

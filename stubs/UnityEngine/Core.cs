@@ -33,12 +33,7 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
 
-        public static bool operator !=(Object a, Object b)
-        {
-            return !(a == b);
-        }
-
-        public static implicit operator bool(Object o) => !IsNull(o);
+        public static bool operator !=(Object a, Object b) => !(a == b);
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
 
@@ -60,35 +55,17 @@ namespace UnityEngine
             go.transform.root.gameObject.keep = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return Host.SceneComponents().OfType<T>().FirstOrDefault(c => c is not Component k || k.gameObject.activeInHierarchy);
-        }
+        public static T FindObjectOfType<T>() where T : Object => Host.SceneComponents().OfType<T>().FirstOrDefault(c => c is not Component k || k.gameObject.activeInHierarchy);
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return Host.SceneComponents().OfType<T>().Where(c => c is not Component k || k.gameObject.activeInHierarchy).ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object => Host.SceneComponents().OfType<T>().Where(c => c is not Component k || k.gameObject.activeInHierarchy).ToArray();
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Host.Clone(original, null, null, Quaternion.identity);
-        }
+        public static T Instantiate<T>(T original) where T : Object => Host.Clone(original, null, null, Quaternion.identity);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return Host.Clone(original, parent, null, Quaternion.identity);
-        }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Host.Clone(original, parent, null, Quaternion.identity);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return Host.Clone(original, null, position, rotation);
-        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Host.Clone(original, null, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return Host.Clone(original, parent, position, rotation);
-        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Host.Clone(original, parent, position, rotation);
     }
 
     public class ScriptableObject : Object
@@ -129,10 +106,7 @@ namespace UnityEngine
 
         public bool CompareTag(string t) => tag == t;
 
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
         {
@@ -216,7 +190,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Host.Call(this, methodName));
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
@@ -267,10 +241,6 @@ namespace UnityEngine
 
         public int childCount => children.Count;
 
-        public Transform GetChild(int index) => children[index];
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
         public Vector3 position
@@ -290,8 +260,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
@@ -386,7 +354,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         B,
         H,
         J,
@@ -403,8 +370,7 @@ namespace UnityEngine
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 
     public static class Cursor
