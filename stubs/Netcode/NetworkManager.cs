@@ -53,13 +53,7 @@ public class NetworkManager : MonoBehaviour
     [field: NonSerialized] public Dictionary<ulong, NetworkClient> ConnectedClients { get; } = new();
     public bool IsHost => IsServer && IsClient;
 
-    void Awake()
-    {
-        Singleton?.Shutdown();
-        Singleton = this;
-    }
-
-    void OnApplicationQuit() => Shutdown();
+    void Awake() => Singleton = this;
 
     UnityTransport Transport => (UnityTransport)NetworkConfig.NetworkTransport;
 

@@ -55,7 +55,7 @@ namespace UnityEngine
             go.transform.root.gameObject.keep = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => Host.SceneComponents().OfType<T>().FirstOrDefault(c => c is not Component k || k.gameObject.activeInHierarchy);
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() where T : Object => Host.SceneComponents().OfType<T>().Where(c => c is not Component k || k.gameObject.activeInHierarchy).ToArray();
 
