@@ -179,6 +179,22 @@ public static class Game
             Console.WriteLine("[player] at " + pc.transform.position + ", health " + pc.health.Value + ", gun " + pc.curGun?.weaponName);
         }
         Console.WriteLine("[enemies] " + UnityEngine.Object.FindObjectsOfType<EnemyController>().Count(e => e.health.Value > 0) + " alive");
+        foreach (EnemyController enemy in UnityEngine.Object.FindObjectsOfType<EnemyController>())
+        {
+            Console.WriteLine("[enemy] " + enemy.name + " at " + enemy.transform.position + ", health " + enemy.health.Value);
+        }
+        foreach (Door door in UnityEngine.Object.FindObjectsOfType<Door>())
+        {
+            Console.WriteLine("[door] " + door.name + (door.isOpen.Value ? " open" : " closed"));
+        }
+        foreach (Tower tower in UnityEngine.Object.FindObjectsOfType<Tower>())
+        {
+            Console.WriteLine("[tower] at " + tower.transform.position);
+        }
+        foreach (Projectile projectile in UnityEngine.Object.FindObjectsOfType<Projectile>())
+        {
+            Console.WriteLine("[projectile] " + projectile.name + " at " + projectile.transform.position);
+        }
     }
 }
 

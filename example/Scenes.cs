@@ -112,7 +112,7 @@ public static class Scenes
         pc.shootLayerMask = Physics.DefaultRaycastLayers;
         go.AddComponent<NetworkObject>();
         go.AddComponent<Rigidbody>();
-        Box(go, new Vector3(0, 0.75f, 0), new Vector3(0.8f, 1.5f, 0.8f), playerLayer);
+        Box(go, new Vector3(0, 0.85f, 0), new Vector3(0.8f, 1.7f, 0.8f), playerLayer);
         go.AddComponent<PlayerInput>().enabled = false;
         pc.cameraHolder = Obj("CameraHolder", go.transform, 0, 1.6f, 0).transform;
         pc.cameraHolder.gameObject.AddComponent<Camera>();
@@ -133,7 +133,7 @@ public static class Scenes
         GameObject head = Obj("Head", body.transform, 0, 1.7f, 0);
         head.tag = "Head";
         head.AddComponent<Rigidbody>().isKinematic = true;
-        Box(head, Vector3.zero, Vector3.one * 0.4f, playerLayer);
+        Box(head, Vector3.zero, new Vector3(0.9f, 0.4f, 0.9f), playerLayer);
         return go;
     }
 

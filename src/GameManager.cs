@@ -482,9 +482,14 @@ public class GameManager : NetworkBehaviour
 
     int GetLocalPlayerMatchInfoIndex()
     {
+        return GetPlayerMatchInfoIndex(NetworkManager.Singleton.LocalClientId);
+    }
+
+    public int GetPlayerMatchInfoIndex(ulong clientID)
+    {
         for (int i = 0; i < playerMatchInfos.Count; i++)
         {
-            if (playerMatchInfos[i].clientID == (int)NetworkManager.Singleton.LocalClientId)
+            if (playerMatchInfos[i].clientID == (int)clientID)
             {
                 return playerMatchInfos.IndexOf(playerMatchInfos[i]);
             }
@@ -660,9 +665,10 @@ public class GameManager : NetworkBehaviour
     {
         PlayerController playerPC = NetworkManager.Singleton.ConnectedClients[playerID].PlayerObject.GetComponent<PlayerController>();
         playerPC.health.Value = playerPC.maxHealth;
-        PlayerMatchInfo tempInfo = playerMatchInfos[(int)playerID];
+        int index = GetPlayerMatchInfoIndex(playerID);
+        PlayerMatchInfo tempInfo = playerMatchInfos[index];
         tempInfo.gold = 0;
-        playerMatchInfos[(int)playerID] = tempInfo;
+        playerMatchInfos[index] = tempInfo;
     }
 
     public void SetDeathOverlay(Color color)

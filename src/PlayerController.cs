@@ -439,10 +439,10 @@ public class PlayerController : NetworkBehaviour, IHealth
             if (isPvp)
             {
                 GameManager.instance.SpawnSoundTargetedClientRPC("kill_player", Vector3.zero, originID);
-                GameManager.instance.SpawnEffect("gold", GameManager.instance.players[(int)originID].transform.position + Vector3.up * 1.8f, true);
-                GameManager.instance.AddGold((int)originID, GameManager.instance.playerMatchInfos[(int)OwnerClientId].gold);
+                GameManager.instance.SpawnEffect("gold", NetworkManager.Singleton.ConnectedClients[originID].PlayerObject.transform.position + Vector3.up * 1.8f, true);
+                GameManager.instance.AddGold((int)originID, GameManager.instance.playerMatchInfos[GameManager.instance.GetPlayerMatchInfoIndex(OwnerClientId)].gold);
+                GameManager.instance.IncrementScore((int)originID);
             }
-            GameManager.instance.IncrementScore((int)originID);
         }
     }
 

@@ -12,9 +12,9 @@ public class SteamManager : MonoBehaviour
     }
 
     // The lobby list comes back as null when there are no lobbies.
-    public void TryRefreshLobbies()
+    public async void TryRefreshLobbies()
     {
-        Steamworks.Data.Lobby[] lobbies = SteamMatchmaking.LobbyList.RequestAsync().Result;
+        Steamworks.Data.Lobby[] lobbies = await SteamMatchmaking.LobbyList.RequestAsync();
         ServerBrowser.instance.UpdateLobbyListUI(new List<Steamworks.Data.Lobby>(lobbies ?? new Steamworks.Data.Lobby[0]));
     }
 }

@@ -127,7 +127,7 @@ public class Tower : NetworkBehaviour
         targetYRot = Quaternion.LookRotation(hShootPoint, Vector3.up);
         yRot.rotation = Quaternion.RotateTowards(yRot.rotation, targetYRot, rotationSpeed * Time.deltaTime);
 
-        hShootPoint = pos;
+        hShootPoint = pos - shootPoint.position;
         float angle = -Mathf.Atan(hShootPoint.y / (hShootPoint.magnitude)) * Mathf.Rad2Deg;
 
         targetXRot = Quaternion.Euler(Vector3.right * angle);

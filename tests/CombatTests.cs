@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 using Xunit;
 
 public class CombatTests : Play
@@ -31,8 +32,8 @@ public class CombatTests : Play
         Assert.Contains("[sound] headshot", Printed);
         Assert.Equal(0, zombie.health.Value);
         Assert.Equal("14/15", Gm.magCounter.text);
-        zombie = SpawnEnemy(0, new Vector3(0, 0, 8));
-        Run("wait 0.5", "input Look 0 -1", "input Fire 1", "input Fire 0");
+        zombie = SpawnEnemy(0, new Vector3(0, 0, 2));
+        Run("wait 0.5", "input Look 0 -6", "input Fire 1", "input Fire 0");
         Assert.Contains("[sound] hit", Printed);
         Assert.Equal(10, zombie.health.Value);
         Run("input Reload", "wait 0.2");
@@ -77,12 +78,15 @@ public class CombatTests : Play
     {
         Host();
         Gm.AddGold(0, 100);
+        Player.transform.position = new Vector3(60, 0, 60);
+        EnemyController zombie = SpawnEnemy(0, new Vector3(60, 0, 85));
+        zombie.GetComponent<NavMeshAgent>().speed = 0;
         Run("key B", "wait 0.1", "buy Tower", "input Deploy", "wait 0.1");
         Tower tower = Object.FindObjectOfType<Tower>();
-        Assert.Equal(1, tower.transform.position.z, 2);
+        Assert.Equal(61, tower.transform.position.z, 2);
         Assert.Empty(Player.deployables);
         Run("wait 3");
-        Assert.Contains(All<EnemyController>(), e => e.health.Value < 20);
+        Assert.Equal(0, zombie.health.Value);
         Assert.Equal(10, Gold);
     }
 

@@ -131,6 +131,7 @@ public class EnemyTests : Play
         Player.TakeDamage(15, 0, false);
         Run("wait 0");
         Assert.True(Player.isDead);
+        Assert.Equal(0, Gm.playerMatchInfos[0].score);
         Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.8f), Gm.deathOverlayUI.color);
         Run("input Move 0 1", "wait 1");
         Assert.Equal(0, Player.transform.position.z, 2);

@@ -119,11 +119,15 @@ public class NetworkTests : Play
         Run("host");
         Gm.matchTime = 20;
         Run("wait 1.5", "input Move 0 -1", "wait 1", "input Move 0 0");
+        Peer leaver = new Peer("", "join 127.0.0.1");
+        RunUntil(() => Gm.pcs.Count == 2);
+        leaver.Dispose();
+        RunUntil(() => Gm.pcs.Count == 1);
         using Peer client = new Peer("", "join 127.0.0.1");
         RunUntil(() => Gm.pcs.Count == 2);
-        Assert.Contains("Player_1 |", client.Show("Player_1 |", () => Run("wait 0.1")));
+        Assert.Contains("Player_2 |", client.Show("Player_2 |", () => Run("wait 0.1")));
         Assert.Empty(All<EnemyController>());
-        Gm.AddGold(1, 40);
+        Gm.AddGold(2, 40);
         Run("input Fire 1", "input Fire 0");
         Assert.Contains("[sound] kill_player", Printed);
         Assert.True(Gm.pcs[1].isDead);

@@ -227,6 +227,6 @@ public static class Physics
         return hitInfo.collider != null;
     }
 
-    public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) =>
+    public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
         Colliders(layerMask).Where(c => (c.Closest(position) - position).magnitude <= radius).ToArray();
 }
