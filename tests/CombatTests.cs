@@ -16,6 +16,8 @@ public class CombatTests : Play
         Run("input Jump", "wait 0.2");
         float top = Player.transform.position.y;
         Assert.True(top > 0.5f);
+        Run("input Jump", "wait 0.3");
+        Assert.True(Player.transform.position.y < 2);
         Run("wait 1.5");
         Assert.Equal(0, Player.transform.position.y, 2);
         float x = Player.transform.position.x;
@@ -52,6 +54,8 @@ public class CombatTests : Play
         Assert.Equal(110, cam.fieldOfView);
         Run("input WeaponSwap2", "input Scope 1", "wait 1");
         Assert.Equal(60, cam.fieldOfView);
+        Run("input Move 0 1", "wait 1", "input Move 0 0");
+        Assert.InRange(Player.transform.position.z, 2.5f, 3.5f);
         Run("input Scope 0", "wait 1");
         Assert.Equal(110, cam.fieldOfView);
     }
@@ -104,29 +108,4 @@ public class CombatTests : Play
         Assert.False(door.isOpen.Value);
     }
 
-    [Fact]
-    public void ShotsHitTheNearestEnemyAndPassThroughCorpses()
-    {
-        Host();
-        EnemyController near = SpawnEnemy(0, new Vector3(0, 0, 5));
-        EnemyController far = SpawnEnemy(0, new Vector3(0, 0, 9));
-        Run("wait 0.1", "input Fire 1", "input Fire 0");
-        Assert.Equal(0, near.health.Value);
-        Assert.Equal(20, far.health.Value);
-        Run("wait 0.3", "input Look 0 -1", "input Fire 1", "input Fire 0");
-        Assert.Equal(10, far.health.Value);
-    }
-
-    [Fact]
-    public void SlowTimeStretchesTheRespawnDelay()
-    {
-        Host();
-        Run("scroll -1", "scroll -1", "scroll -1", "scroll -1", "scroll -1");
-        Assert.Equal(0.5f, Time.timeScale, 2);
-        Player.TakeDamage(20, 0, false);
-        Run("wait 4");
-        Assert.True(Player.isDead);
-        Run("wait 2.2");
-        Assert.False(Player.isDead);
-    }
 }

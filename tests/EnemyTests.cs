@@ -63,7 +63,7 @@ public class EnemyTests : Play
         EnemyController crawler = SpawnEnemy(1, new Vector3(0, 0, 6));
         Animator anim = crawler.GetComponent<Animator>();
         float top = 0;
-        while (!anim.GetCurrentAnimatorStateInfo(0).IsTag("InAir"))
+        for (int i = 0; i < 300 && !anim.GetCurrentAnimatorStateInfo(0).IsTag("InAir"); i++)
         {
             Run("wait 0");
             top = Mathf.Max(top, crawler.transform.position.y);

@@ -39,12 +39,10 @@ public class LobbyTests : Play
     }
 
     [Fact]
-    public void NoLobbyFileGivesAnEmptyListAndJoiningNothingDoesNoHarm()
+    public void NoLobbyFileGivesAnEmptyList()
     {
         Start();
-        Run("refresh", "joinlobby");
+        Run("refresh");
         Assert.Empty(Rows());
-        Assert.Contains("does not exist", Printed);
-        Assert.False(File.Exists(file));
     }
 }

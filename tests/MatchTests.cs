@@ -12,7 +12,7 @@ public class MatchTests : Play
     {
         Start();
         Assert.NotNull(Object.FindObjectOfType<MainMenuManager>());
-        Assert.NotNull(ServerBrowser.instance);
+        Assert.True(ServerBrowser.instance != null);
         Assert.True(GameManager.instance == null);
     }
 
@@ -73,6 +73,7 @@ public class MatchTests : Play
         Assert.True(Gm.isShopOpen);
         Run("key B");
         Assert.False(Gm.isShopOpen);
+        Assert.True(Gm.hudParent.activeSelf);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
     }
 
@@ -118,6 +119,8 @@ public class MatchTests : Play
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         Run("sensitivity 2.5", "key Escape");
         Assert.False(Gm.ingameSettingsParent.activeSelf);
+        Run("input Look 4 0");
+        Assert.Equal(50, Player.transform.eulerAngles.y, 1);
         Assert.Contains("2.5", File.ReadAllText(path));
         NetworkManager.Singleton.Shutdown();
         Host();

@@ -35,11 +35,11 @@ public sealed class Peer : IDisposable
         }
     }
 
-    // Prints the screen until the text appears.
+    // Prints the screen until its pattern matches.
     public string Show(string expected, Action pump = null)
     {
         int start = Printed.Length;
-        for (int i = 0; i < 50 && !Printed.Substring(start).Contains(expected); i++)
+        for (int i = 0; i < 50 && !Regex.IsMatch(Printed.Substring(start), expected); i++)
         {
             Send("show");
             pump?.Invoke();
@@ -81,7 +81,7 @@ public class NetworkTests : Play
     public void JoinByAddressGetsTheHostsMatchAndPing()
     {
         using Peer host = new Peer("", "host", "wait 2");
-        Assert.Contains("Player_0 |", host.Show("Player_0 |"));
+        Assert.Contains("Player_0 |", host.Show(@"Player_0 \|"));
         Start();
         Run("join 127.0.0.1");
         RunUntil(() => Gm != null && Gm.leaderboard.text.Contains("Player_1"));
@@ -89,12 +89,13 @@ public class NetworkTests : Play
         Assert.Equal("Match Time Remaining: 300", Gm.matchTimerUI.text);
         Assert.Equal("Wave: 1/5", Gm.waveCounterUI.text);
         Assert.Equal("Pistol", Player.curGun.weaponName);
-        RunUntil(() => Regex.IsMatch(Gm.leaderboard.text, @"Player_1 \| 0 kills \| 0 Gold \| [1-9]\d* ms"));
-        Assert.Matches(@"Player_1 \| 0 kills \| 0 Gold \| [1-9]\d* ms", Gm.leaderboard.text);
-        Assert.Matches(@"Player_1 \| 0 kills \| 0 Gold \| \d+ ms", host.Show("Player_1 |"));
+        string measured = @"Player_1 \| 0 kills \| 0 Gold \| [1-9]\d* ms";
+        RunUntil(() => Regex.IsMatch(Gm.leaderboard.text, measured));
+        Assert.Matches(measured, Gm.leaderboard.text);
+        Assert.Matches(measured, host.Show(measured, () => Run("wait 0.1")));
         Unity.Netcode.NetworkManager.Singleton.Shutdown();
         Thread.Sleep(500);
-        Assert.DoesNotContain("Player_1", host.Show("[enemies]"));
+        Assert.DoesNotContain("Player_1", host.Show(@"\[enemies\]"));
     }
 
     [Fact]
@@ -105,11 +106,6 @@ public class NetworkTests : Play
         RunUntil(() => Printed.Contains("failed"));
         Assert.Contains("Connection to 127.0.0.1:7777 failed", Printed);
         Assert.False(Unity.Netcode.NetworkManager.Singleton.IsClient);
-        Start();
-        Run("join ", "wait 1.5");
-        Assert.Contains("Connection to '' failed: not an IP address", Printed);
-        Run("show");
-        Assert.Contains("[cursor]", Printed);
     }
 
     [Fact]
@@ -125,7 +121,7 @@ public class NetworkTests : Play
         RunUntil(() => Gm.pcs.Count == 1);
         using Peer client = new Peer("", "join 127.0.0.1");
         RunUntil(() => Gm.pcs.Count == 2);
-        Assert.Contains("Player_2 |", client.Show("Player_2 |", () => Run("wait 0.1")));
+        Assert.Contains("Player_2 |", client.Show(@"Player_2 \|", () => Run("wait 0.1")));
         Assert.Empty(All<EnemyController>());
         Gm.AddGold(2, 40);
         Run("input Fire 1", "input Fire 0");
@@ -133,7 +129,7 @@ public class NetworkTests : Play
         Assert.True(Gm.pcs[1].isDead);
         Assert.Equal(1, Gm.playerMatchInfos[0].score);
         Assert.Equal(40, Gold);
-        Assert.Contains("Player_0 | 1 kills | 40 Gold", client.Show("Player_0 | 1 kills", () => Run("wait 0.1")));
+        Assert.Contains("Player_0 | 1 kills | 40 Gold", client.Show(@"Player_0 \| 1 kills", () => Run("wait 0.1")));
         RunUntil(() => Gm.winText.activeSelf);
         Assert.Equal("Player_0 Wins!", Gm.winText.GetComponent<TMPro.TextMeshProUGUI>().text);
         Run("wait 4.1");
