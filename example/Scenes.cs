@@ -139,7 +139,12 @@ public static class Scenes
 
     static WeaponScriptableObject Gun(string name, WeaponScriptableObject.WeaponType type, float value, float damage, float fireRate, float magazine, string sound, bool automatic = false, float bullets = 1, float spread = 0.1f)
     {
-        WeaponScriptableObject w = new WeaponScriptableObject { weaponName = name, weaponType = type, value = value, damage = damage, fireRate = fireRate, magazineCount = magazine, curMagazineCount = magazine, shootSoundID = sound, isAutomatic = automatic, bulletsPerShot = bullets, spread = spread, canScope = type == WeaponScriptableObject.WeaponType.Rifle };
+        WeaponScriptableObject w = new WeaponScriptableObject
+        {
+            weaponName = name, weaponType = type, value = value, damage = damage, fireRate = fireRate,
+            magazineCount = magazine, curMagazineCount = magazine, shootSoundID = sound, isAutomatic = automatic,
+            bulletsPerShot = bullets, spread = spread, canScope = type == WeaponScriptableObject.WeaponType.Rifle
+        };
         w.name = name;
         w.gunPrefab = Prefab(name + "Model");
         return w;
@@ -206,7 +211,12 @@ public static class Scenes
         WeaponScriptableObject shotgun = Gun("Shotgun", WeaponScriptableObject.WeaponType.Shotgun, 150, 4, 1.5f, 6, "shotgun", false, 6, 5);
         WeaponScriptableObject magnum = Gun("Magnum", WeaponScriptableObject.WeaponType.Pistol, 120, 20, 3, 6, "p1");
         gm.starterWeapons = new List<WeaponScriptableObject> { pistol, rifle, shotgun };
-        gm.allWeapons = new List<WeaponScriptableObject> { pistol, rifle, shotgun, magnum, Gun("Marksman Rifle", WeaponScriptableObject.WeaponType.Rifle, 250, 15, 4, 10, "rifle"), Gun("Auto Shotgun", WeaponScriptableObject.WeaponType.Shotgun, 300, 4, 4, 12, "shotgun", true, 6, 5) };
+        gm.allWeapons = new List<WeaponScriptableObject>
+        {
+            pistol, rifle, shotgun, magnum,
+            Gun("Marksman Rifle", WeaponScriptableObject.WeaponType.Rifle, 250, 15, 4, 10, "rifle"),
+            Gun("Auto Shotgun", WeaponScriptableObject.WeaponType.Shotgun, 300, 4, 4, 12, "shotgun", true, 6, 5)
+        };
         gm.allUtilityItems.Add(new UtilityItemSO { itemName = "Medkit", value = 30, healthGain = 10 });
         gm.upgrades.Add(new UpgradeOption { weaponSlot = 0, input = pistol, output = magnum, upgradeCost = 50 });
 

@@ -36,8 +36,6 @@ namespace Unity.Netcode
 
         public NetworkObject NetworkObject => GetComponent<NetworkObject>();
         public bool IsServer => Manager?.IsServer == true;
-        public bool IsClient => Manager?.IsClient == true;
-        public bool IsHost => Manager?.IsHost == true;
         public ulong OwnerClientId => NetworkObject.OwnerClientId;
         public bool IsOwner => OwnerClientId == (Manager?.LocalClientId ?? 0);
         public bool IsLocalPlayer => IsOwner && NetworkObject.IsPlayerObject;
@@ -216,13 +214,11 @@ namespace Unity.Netcode.Transports.UTP
         {
             public string Address = "127.0.0.1";
             public ushort Port = 7777;
-            public string ServerListenAddress;
         }
 
         public ConnectionAddressData ConnectionData = new();
 
-        public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null) =>
-            ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };
+        public void SetConnectionData(string ipv4Address, ushort port) => ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port };
 
         public ulong GetCurrentRtt(ulong clientId) => NetworkManager.Singleton == null ? 0 : NetworkManager.Singleton.Rtt(clientId);
     }

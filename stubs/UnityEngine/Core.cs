@@ -39,8 +39,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
-        public override string ToString() => name;
-
         public static void Destroy(Object obj, float t = 0)
         {
             if (obj != null)
@@ -64,8 +62,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Host.Clone(original, parent, null, Quaternion.identity);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Host.Clone(original, null, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Host.Clone(original, parent, position, rotation);
     }
 
     public class ScriptableObject : Object
@@ -89,8 +85,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)components[0];
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => active;
 
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -104,23 +98,13 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
         {
             Component c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
-            if (c is Transform t)
-            {
-                t.CopyFrom(transform);
-                components[0] = t;
-            }
-            else
-            {
-                components.Add(c);
-            }
+            components.Add(c);
             Host.FillEmpty(c, 0);
             Host.Awake(c);
             return c;
@@ -145,17 +129,9 @@ namespace UnityEngine
 
         public Transform transform => owner.transform;
 
-        public override string name
-        {
-            get { return owner.name; }
-            set { owner.name = value; }
-        }
+        public override string name => owner.name;
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
+        public string tag => owner.tag;
 
         public bool CompareTag(string t) => owner.tag == t;
 
@@ -199,23 +175,6 @@ namespace UnityEngine
         Transform parentTransform;
         [NonSerialized]
         internal List<Transform> children = new List<Transform>();
-
-        internal void CopyFrom(Transform t)
-        {
-            localPosition = t.localPosition;
-            localRotation = t.localRotation;
-            localScale = t.localScale;
-            parentTransform = t.parentTransform;
-            children = t.children;
-            if (parentTransform != null)
-            {
-                parentTransform.children[parentTransform.children.IndexOf(t)] = this;
-            }
-            foreach (Transform child in children)
-            {
-                child.parentTransform = this;
-            }
-        }
 
         public Transform parent
         {
@@ -310,11 +269,6 @@ namespace UnityEngine
         {
             this.seconds = seconds;
         }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute
-    {
     }
 
     public class HideInInspector : Attribute
@@ -671,10 +625,6 @@ namespace UnityEngine
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }
-            else if (obj is not Component)
-            {
-                obj.destroyed = true;
-            }
         }
 
         internal static T Clone<T>(T original, Transform parent, Vector3? position, Quaternion rotation) where T : Object
@@ -709,7 +659,7 @@ namespace UnityEngine
             map[source] = go;
             foreach (Component c in source.components)
             {
-                map[c] = c is Transform && c.GetType() == typeof(Transform) ? go.transform : go.AddComponent(c.GetType());
+                map[c] = c == source.transform ? go.transform : go.AddComponent(c.GetType());
             }
             foreach (Transform child in source.transform.children)
             {
@@ -726,7 +676,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!f.IsNotSerialized && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType) && (IsStub(t) || f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType) && (IsStub(t) || f.IsPublic))
                     {
                         yield return f;
                     }
@@ -748,7 +698,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Copyable(Type t, object value) => value == null || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsArray || value is IList || Serializable(t);
+        static bool Copyable(Type t, object value) => value == null || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || value is IList || Serializable(t);
 
         static object Copy(object value, Dictionary<Object, Object> map)
         {
@@ -758,13 +708,6 @@ namespace UnityEngine
                     return null;
                 case Object o:
                     return map.TryGetValue(o, out Object mapped) ? mapped : o;
-                case Array a:
-                    Array array = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-                    for (int i = 0; i < a.Length; i++)
-                    {
-                        array.SetValue(Copy(a.GetValue(i), map), i);
-                    }
-                    return array;
                 case IList list:
                     IList copy = (IList)Activator.CreateInstance(value.GetType());
                     foreach (object item in list)
