@@ -340,7 +340,7 @@ namespace UnityEngine
         {
             get
             {
-                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WaveShooter");
+                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "WaveShooter");
                 Directory.CreateDirectory(path);
                 return path;
             }
