@@ -178,8 +178,9 @@ public static class Game
             PlayerController pc = LocalPlayer.GetComponent<PlayerController>();
             Console.WriteLine("[player] at " + pc.transform.position + ", health " + pc.health.Value + ", gun " + pc.curGun?.weaponName);
         }
-        Console.WriteLine("[enemies] " + UnityEngine.Object.FindObjectsOfType<EnemyController>().Count(e => e.health.Value > 0) + " alive");
-        foreach (EnemyController enemy in UnityEngine.Object.FindObjectsOfType<EnemyController>())
+        EnemyController[] enemies = UnityEngine.Object.FindObjectsOfType<EnemyController>();
+        Console.WriteLine("[enemies] " + enemies.Count(e => e.health.Value > 0) + " alive");
+        foreach (EnemyController enemy in enemies)
         {
             Console.WriteLine("[enemy] " + enemy.name + " at " + enemy.transform.position + ", health " + enemy.health.Value);
         }
