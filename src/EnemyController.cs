@@ -104,7 +104,7 @@ public class EnemyController : NetworkBehaviour, IHealth
     {
         Vector3 moveDir = navAgent.desiredVelocity;
 
-        if (midAttack || isInAttackRange)
+        if ((midAttack || isInAttackRange) && target != null)
         {
             moveDir = target.transform.position - transform.position;
             moveDir.y = 0;
@@ -198,7 +198,7 @@ public class EnemyController : NetworkBehaviour, IHealth
 
         foreach (var target in players) 
         {
-            if (target.health.Value >= 0)
+            if (target.health.Value > 0)
             {
                 aliveTargets.Add(target.gameObject);
             }
@@ -206,7 +206,8 @@ public class EnemyController : NetworkBehaviour, IHealth
 
         target = FindClosest(aliveTargets);
 
-        navAgent.destination = target.transform.position;
+        if (target != null) navAgent.destination = target.transform.position;
+        else navAgent.ResetPath();
     }
 
     private GameObject FindClosest(List<GameObject> a)

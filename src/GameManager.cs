@@ -422,6 +422,7 @@ public class GameManager : NetworkBehaviour
                     {
                         weapons[weaponIndex] = upgrade.output;
                         AddGoldServerRPC(playerMatchInfos[pIndex].clientID, -upgrade.upgradeCost);
+                        break;
                     }
                     else
                     {

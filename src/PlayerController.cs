@@ -260,7 +260,7 @@ public class PlayerController : NetworkBehaviour, IHealth
                 Debug.DrawRay(cameraHolder.position, hit.point - cameraHolder.position, Color.red, 5);
 
                 if (hit.transform.root == transform)
-                    return;
+                    continue;
 
 
                 var h = hit.transform.root.GetComponent<IHealth>();
@@ -329,6 +329,7 @@ public class PlayerController : NetworkBehaviour, IHealth
 
         if (IsLocalPlayer)
         {
+            StopCoroutine("HurtFlash");
             GameManager.instance.Invoke("RespawnPlayer", 3);
             GameManager.instance.SetDeathOverlay(new Color(0.5f, 0.5f, 0.5f, 0.8f));
         }

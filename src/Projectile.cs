@@ -51,7 +51,7 @@ public class Projectile : NetworkBehaviour
         {
             thing.TakeDamage(damage, NetworkManager.Singleton.LocalClientId, isPvp:false);
         }
-        GameManager.instance.SpawnEffect("explosion", transform.position);
+        GameManager.instance.SpawnEffect(vfxID, transform.position);
         Destroy(gameObject);
     }
 

@@ -52,6 +52,9 @@ public class EnemyTests : Play
         Assert.Equal(1.5f, zombie.transform.position.z, 1);
         Assert.True(Player.health.Value < 20);
         Assert.Contains("[sound] footstep", Printed);
+        Player.TakeDamage(Player.health.Value, 0, false);
+        Run("wait 1");
+        Assert.DoesNotContain("NullReferenceException", Printed);
     }
 
     [Fact]
@@ -130,11 +133,14 @@ public class EnemyTests : Play
         Assert.Equal(75, Gm.playerHealthbar.sizeDelta.x);
         Player.TakeDamage(15, 0, false);
         Run("wait 0");
+        EnemyController zombie = SpawnEnemy(0, new Vector3(0, 0, 12));
         Assert.True(Player.isDead);
         Assert.Equal(0, Gm.playerMatchInfos[0].score);
         Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.8f), Gm.deathOverlayUI.color);
         Run("input Move 0 1", "wait 1");
         Assert.Equal(0, Player.transform.position.z, 2);
+        Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.8f), Gm.deathOverlayUI.color);
+        Assert.Equal(12, zombie.transform.position.z, 1);
         Run("input Move 0 0", "wait 2");
         Assert.False(Player.isDead);
         Assert.Equal(20, Player.health.Value);

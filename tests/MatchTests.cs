@@ -97,11 +97,12 @@ public class MatchTests : Play
         Host();
         Run("upgrade 0");
         Assert.Equal("Pistol", Gm.weapons[0].weaponName);
-        Gm.AddGold(0, 60);
+        Gm.upgrades.Add(new UpgradeOption { weaponSlot = 0, input = Gm.allWeapons[3], output = Gm.allWeapons[4], upgradeCost = 50 });
+        Gm.AddGold(0, 110);
         Run("upgrade 0", "wait 0.1");
         Assert.Equal("Magnum", Gm.weapons[0].weaponName);
         Assert.Equal("Magnum", Player.curGun.weaponName);
-        Assert.Equal(10, Gold);
+        Assert.Equal(60, Gold);
         Run("upgrade 1");
         Assert.Equal("Rifle", Gm.weapons[1].weaponName);
     }

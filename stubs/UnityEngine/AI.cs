@@ -16,6 +16,8 @@ namespace UnityEngine.AI
             set { target = value; pathSet = true; }
         }
 
+        public void ResetPath() => pathSet = false;
+
         public bool hasPath => enabled && pathSet;
         public float remainingDistance => Ahead().magnitude;
         public Vector3 velocity => enabled ? motion : Vector3.zero;

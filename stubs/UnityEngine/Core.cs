@@ -163,7 +163,14 @@ namespace UnityEngine
             return c;
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Host.Call(this, methodName));
+        public Coroutine StartCoroutine(string methodName)
+        {
+            Coroutine c = StartCoroutine((IEnumerator)Host.Call(this, methodName));
+            c.method = methodName;
+            return c;
+        }
+
+        public void StopCoroutine(string methodName) => Host.coroutines.RemoveAll(c => c.owner == this && c.method == methodName);
     }
 
     public class Transform : Component
@@ -241,6 +248,7 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
+        internal string method;
         internal float resumeAt;
         internal int frame;
         internal bool done;
